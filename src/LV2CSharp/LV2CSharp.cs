@@ -40,6 +40,9 @@ namespace LV2CSharp
         public static extern bool IsWindowVisible(IntPtr hWnd);
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern bool IsWindowEnabled(IntPtr hWnd);
+        [DllImport("user32.dll")]
+        private static extern bool PostMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+        private const uint WM_CLOSE = 0x0010;
         private string viPath = string.Empty;
         private string viName = string.Empty;
         /// <summary>
@@ -167,8 +170,19 @@ namespace LV2CSharp
             }
         }
 
+        /// <summary>
+        /// 关闭VI
+        /// </summary>
         public void CloseVI()
         {
+            try
+            {
+                PostMessage(viWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+            }
+            catch (Exception error)
+            {
+                throw new Exception("关闭VI失败:" + error.Message);
+            }
         }
 
         /// <summary>
