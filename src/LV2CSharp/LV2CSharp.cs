@@ -141,7 +141,7 @@ namespace LV2CSharp
                 SetParent(viWindowHandle, CSharpPanel.Handle);
                 MoveWindow(viWindowHandle, 0, 0, CSharpPanel.Width, CSharpPanel.Height, true);
                 int oldStyle = GetWindowLong(viWindowHandle, GWL_STYLE);
-                int newStyle = oldStyle & ~(262144 | 12582912); //无边框无标题
+                int newStyle = oldStyle & ~(int)(WS_THICKFRAME | WS_CAPTION); //无边框无标题
                 SetWindowLong(viWindowHandle, GWL_STYLE, newStyle);
             }
             catch (Exception error)
@@ -160,7 +160,7 @@ namespace LV2CSharp
                 SetParent(viWindowHandle, CSharpPanel.Handle);
                 MoveWindow(viWindowHandle, 0, 0, CSharpPanel.Width, CSharpPanel.Height, true);
                 int oldStyle = GetWindowLong(viWindowHandle, GWL_STYLE);
-                int newStyle = oldStyle & ~(262144 | 12582912); //无边框无标题
+                int newStyle = oldStyle & ~(int)(WS_THICKFRAME | WS_CAPTION); //无边框无标题
                 SetWindowLong(viWindowHandle, GWL_STYLE, newStyle);
 
             }
