@@ -127,13 +127,13 @@ namespace LV2CSharp
                 int spinLimit = 0;
 
                 viWindowHandle = (IntPtr)FindWindow(null, viName);
-                while (spinLimit < 200 && (viWindowHandle == (IntPtr)0x0 || !IsWindow(viWindowHandle) || !IsWindowVisible(viWindowHandle)))
+                while (spinLimit < 200 && (viWindowHandle == IntPtr.Zero || !IsWindow(viWindowHandle) || !IsWindowVisible(viWindowHandle)))
                 {
                     Thread.Sleep(200);
                     viWindowHandle = (IntPtr)FindWindow(null, viName);
                     spinLimit++;
                 }
-                if ((!(spinLimit < 200)))
+                if (spinLimit >= 200)
                 {
                     throw new Exception(viName + "启动失败");
                 }
@@ -193,7 +193,7 @@ namespace LV2CSharp
             try
             {
                 viWindowHandle = (IntPtr)FindWindow(null, viName);
-                if (viWindowHandle == (IntPtr)0x0)
+                if (viWindowHandle == IntPtr.Zero)
                 {
                     Process.Start(viPath);
                     Thread.Sleep(500);
