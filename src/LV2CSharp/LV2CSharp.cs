@@ -124,16 +124,16 @@ namespace LV2CSharp
         {
             try
             {
-                int spinLimit = 0;
+                int spinCount = 0;
 
                 viWindowHandle = (IntPtr)FindWindow(null, viName);
-                while (spinLimit < 200 && (viWindowHandle == IntPtr.Zero || !IsWindow(viWindowHandle) || !IsWindowVisible(viWindowHandle)))
+                while (spinCount < 200 && (viWindowHandle == IntPtr.Zero || !IsWindow(viWindowHandle) || !IsWindowVisible(viWindowHandle)))
                 {
                     Thread.Sleep(200);
                     viWindowHandle = (IntPtr)FindWindow(null, viName);
-                    spinLimit++;
+                    spinCount++;
                 }
-                if (spinLimit >= 200)
+                if (spinCount >= 200)
                 {
                     throw new Exception(viName + "启动失败");
                 }
